@@ -113,25 +113,7 @@ namespace MilaVan
                     List<Category> categoryList = milaVanService.DefaultService.Categories.FindAll(s => s.MI_MainMenu_ID == System.Convert.ToInt32(img.StyleId)
                                                                                                         && s.Parent_Category_ID == 0
                                                                                                         );
-                    foreach (Category category in categoryList)
-                    {
-                        Image img1 = new Image
-                        {
-                            Source = ImageSource.FromFile("icoStarHollow.png")
-                        };
-                        List<Category> childCategoryList = milaVanService.DefaultService.Categories.FindAll(s => s.Parent_Category_ID == category.MI_Category_ID);
-                        // Categories with children show an arrow; leaves keep the hollow star.
-                        if (childCategoryList.Count > 0)
-                        {
-                            img1.Source = ImageSource.FromFile("icoRightArrowGray.png");
-                        }
-                        category.rightImage = img1.Source;
-                        Image img2 = new Image
-                        {
-                            Source = string.Format("{0}{1}", MilaVan.webURL_miSS, category.Category_Icon_URL.Replace("~", string.Empty))
-                        };
-                        category.image = img2.Source;
-                    }
+                    SetListImages(categoryList);
                     MasterDetailMenu mypage = new MasterDetailMenu(categoryList);
                     Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(mypage, false);
                     // Opens the master pane right away so the category list is visible on arrival.
@@ -140,6 +122,34 @@ namespace MilaVan
                 }
             };
         }
+
+        /// <summary>
+        /// Sets the icon and the right-hand image that MenuCell shows for each category: an arrow
+        /// for one with children, a hollow star for one without.
+        /// </summary>
+        public static void SetListImages(List<Category> categoryList)
+        {
+            foreach (Category category in categoryList)
+            {
+                Image img1 = new Image
+                {
+                    Source = ImageSource.FromFile("icoStarHollow.png")
+                };
+                List<Category> childCategoryList = milaVanService.DefaultService.Categories.FindAll(s => s.Parent_Category_ID == category.MI_Category_ID);
+                // Categories with children show an arrow; leaves keep the hollow star.
+                if (childCategoryList.Count > 0)
+                {
+                    img1.Source = ImageSource.FromFile("icoRightArrowGray.png");
+                }
+                category.rightImage = img1.Source;
+                Image img2 = new Image
+                {
+                    Source = string.Format("{0}{1}", MilaVan.webURL_miSS, category.Category_Icon_URL.Replace("~", string.Empty))
+                };
+                category.image = img2.Source;
+            }
+        }
+
         public int Rows { get; set; }
         RowDefinition rowdefinition;
         StackLayout parentlayout;

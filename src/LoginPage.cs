@@ -23,6 +23,7 @@ namespace MilaVan
         Frame frameLogin;
         const double EntriesHeight = 50;
         StackLayout stackFrameActivity;
+        DBHandler MiDb { get { return MilaVan.MiDb; } }
 
 
         public LoginPage()
@@ -228,7 +229,7 @@ namespace MilaVan
             };
 
             // Children of stack2 show in the order added: heading, email, password, then Sign In,
-            // Sign Up and Forgot Password at the end of the method.
+            // Sign Up, Skip Authentication and Forgot Password at the end of the method.
             stack2.Children.Add(new Label { Text = "Login To Your Account" });
             // email entry                          
             stack2.Children.Add(username);
@@ -330,6 +331,7 @@ namespace MilaVan
             stack2.Children.Add(signIn);
             stack2.Children.Add(signUp);
 
+            stack2.Children.Add(skipAuthenticate);
             stack2.Children.Add(forget);
 
             return new ScrollView { Content = stack };

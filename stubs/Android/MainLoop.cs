@@ -1,0 +1,93 @@
+// Stand-in for Android's main thread: one loop runs UI work and async continuations, one at a time,
+// on the thread that started it (the phone's).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Android.OS
+{
+    public sealed class MainLoop : SynchronizationContext
+    {
+        readonly Queue<Action> queue = new Queue<Action>();
+        readonly Thread thread = Thread.CurrentThread;
+        int runningHandlers;
+
+        public static new MainLoop Current { get; private set; }
+
+        /// <summary>Runs after each piece of work, as Android's renderers catch up with the views.</summary>
+        public event Action Ran;
+
+        public static MainLoop Start()
+        {
+            Current = new MainLoop();
+            SetSynchronizationContext(Current);
+            return Current;
+        }
+
+        public bool IsMainThread => Thread.CurrentThread == thread;
+
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        public void Post(Action action)
+        {
+            lock (queue)
+            {
+                queue.Enqueue(action);
+                Monitor.PulseAll(queue);
+            }
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsMainThread)
+            {
+                d(state);
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(() => { d(state); done.Set(); });
+                done.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        // An async void handler counts from its start to its end.
+        public override void OperationStarted() => Interlocked.Increment(ref runningHandlers);
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref runningHandlers);
+            lock (queue)
+                Monitor.PulseAll(queue);
+        }
+
+        /// <summary>
+        /// Runs the action on the main thread, then all it leads to until the app is idle: nothing
+        /// queued and no async handler still running, unless the app waits for the person.
+        /// </summary>
+        public void Run(Action action, Func<bool> waitsForPerson)
+        {
+            Post(action);
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                Action next;
+                lock (queue)
+                {
+                    while (queue.Count == 0)
+                    {
+                        if (runningHandlers <= 0 || waitsForPerson() || clock.Elapsed > TimeSpan.FromSeconds(10))
+                            return;
+                        Monitor.Wait(queue, 50);
+                    }
+                    next = queue.Dequeue();
+                }
+                next();
+                Ran?.Invoke();
+            }
+        }
+    }
+}
