@@ -89,7 +89,7 @@ namespace Xamarin.InAppBilling
         public event Action<Purchase> OnProductPurchased;
         public event Action<int, string> OnProductPurchasedError;
 
-        public Task<IList<Product>> QueryInventoryAsync(IList<string> productIds, string itemType) => Task.Run(() =>
+        public Task<IList<Product>> QueryInventoryAsync(IList<string> productIds, string itemType) => MainLoop.Background(() =>
         {
             var products = JsonConvert.DeserializeObject<List<Product>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "play-products.json")));
             return (IList<Product>)products.Where(p => p.Type == itemType && productIds.Contains(p.ProductId)).ToList();

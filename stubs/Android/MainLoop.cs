@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Android.OS
 {
@@ -54,7 +55,24 @@ namespace Android.OS
 
         public override SynchronizationContext CreateCopy() => this;
 
-        // An async void handler counts from its start to its end.
+        /// <summary>
+        /// Work off the main thread whose answer the app awaits (the network, Google Play): it counts
+        /// as running until its answer is back, as an async void handler counts until it ends.
+        /// </summary>
+        public static async Task<T> Background<T>(Func<T> work)
+        {
+            var loop = Current;
+            loop?.OperationStarted();
+            try
+            {
+                return await Task.Run(work);
+            }
+            finally
+            {
+                loop?.OperationCompleted();
+            }
+        }
+
         public override void OperationStarted() => Interlocked.Increment(ref runningHandlers);
 
         public override void OperationCompleted()

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.OS;
 using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using Newtonsoft.Json.Linq;
@@ -57,13 +58,13 @@ namespace Microsoft.WindowsAzure.MobileServices
         Task<JToken> Call(string apiName, JToken body, HttpMethod method)
         {
             var token = CurrentUser?.MobileServiceAuthenticationToken;
-            return Task.Run(() => Backend.Invoke(apiName, method, body, token));
+            return MainLoop.Background(() => Backend.Invoke(apiName, method, body, token));
         }
 
         /// <summary>Signs in with a social provider through the sign-in stand-in.</summary>
         public async Task<MobileServiceUser> LoginAsync(Context context, MobileServiceAuthenticationProvider provider)
         {
-            var answer = await Task.Run(() => Backend.SignIn(provider));
+            var answer = await MainLoop.Background(() => Backend.SignIn(provider));
             CurrentUser = new MobileServiceUser((string)answer["userId"]) { MobileServiceAuthenticationToken = (string)answer["mobileServiceAuthenticationToken"] };
             return CurrentUser;
         }
@@ -115,11 +116,11 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         /// <summary>Brings the service's rows of this table into the offline store.</summary>
         public async Task PullAsync()
         {
-            var rows = await Task.Run(() => Backend.Table(TableName));
+            var rows = await MainLoop.Background(() => Backend.Table(TableName));
             Store.Upsert(TableName, rows);
         }
 
-        public Task<List<T>> ToListAsync() => Task.Run(() => Store.Read(TableName).Select(row => row.ToObject<T>()).ToList());
+        public Task<List<T>> ToListAsync() => MainLoop.Background(() => Store.Read(TableName).Select(row => row.ToObject<T>()).ToList());
     }
 }
 

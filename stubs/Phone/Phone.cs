@@ -88,7 +88,7 @@ public class Phone
         screen.AppendLine("== " + (page.Title ?? page.GetType().Name) + " ==");
         foreach (var item in page.ToolbarItems)
             Add(screen, "[" + item.Text + "] (toolbar)", ((IMenuItemController)item).Activate);
-        if (page.Parent?.Parent is FlyoutPage flyout && page.Parent == flyout.Detail)
+        if (page.Parent is NavigationPage detail && detail.RootPage == page && detail.Parent is FlyoutPage flyout)
             Add(screen, "[" + flyout.Flyout.Title + "] (toolbar)", () => flyout.IsPresented = true);
         Show(screen, page);
         var services = (AndroidPlatformServices)Device.PlatformServices;
