@@ -129,12 +129,10 @@ public class Phone
             case Button button:
                 Add(screen, $"[{button.Text}]" + (button.IsEnabled ? "" : " (disabled)"), () => ((IButtonController)button).SendClicked());
                 break;
-            case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
-                Add(screen, "image " + (image.Source as FileImageSource)?.File, () =>
-                {
-                    foreach (var tap in image.GestureRecognizers.OfType<TapGestureRecognizer>())
-                        tap.SendTapped(image);
-                });
+            case Image image when image.Source != null:
+                var taps = image.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                Add(screen, "image " + ((image.Source as FileImageSource)?.File ?? (image.Source as UriImageSource)?.Uri.ToString()),
+                    taps.Count == 0 ? null : () => taps.ForEach(tap => tap.SendTapped(image)));
                 break;
             case ActivityIndicator indicator when indicator.IsRunning:
                 Add(screen, "(loading...)");
