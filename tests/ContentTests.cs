@@ -24,12 +24,12 @@ public class ContentTests
     public void SkipOnTheSplashOpensTheMenuOnce()
     {
         var person = new Person();
-        Button Skip() => Platform.Descendants(Platform.Top(Stack)).OfType<Button>().Single(b => b.Text == "Skip");
-        // Tapped as soon as the splash is on screen, while it syncs.
+        void Click(string text) => ((IButtonController)Platform.Descendants(Platform.Top(Stack)).OfType<Button>().Single(b => b.Text == text)).SendClicked();
+        // Skip is tapped as soon as the splash is on screen, while it syncs.
         person.Phone.Run(() =>
         {
-            ((IButtonController)Platform.Descendants(Platform.Top(Stack)).OfType<Button>().Single(b => b.Text == "Skip Authentication")).SendClicked();
-            MainLoop.Current.Post(() => ((IButtonController)Skip()).SendClicked());
+            Click("Skip Authentication");
+            MainLoop.Current.Post(() => Click("Skip"));
         });
         Assert.Contains("milaVan Main Menu", person.Look());
         Assert.Single(Stack.Navigation.NavigationStack.OfType<MainMenuPage>());

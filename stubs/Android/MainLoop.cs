@@ -84,7 +84,7 @@ namespace Android.OS
 
         /// <summary>
         /// Runs the action on the main thread, then all it leads to until the app is idle: nothing
-        /// queued and no async handler still running, unless the app waits for the person.
+        /// queued and nothing still running, unless the app waits for the person (ten seconds at most).
         /// </summary>
         public void Run(Action action, Func<bool> waitsForPerson)
         {
