@@ -33,7 +33,7 @@ namespace MilaVan
                         // a bundled file name.
                         url = mainMenu[index].MenuIconURL.Replace("/App/Images/MainMenu/", string.Empty);
                         url = url.Replace("-", string.Empty);
-                        if (ImageSource.FromFile(url) != null)
+                        if (DependencyService.Get<IBundledImages>().Contains(url))
                         {
                             itemImage = new Image
                             {

@@ -41,12 +41,14 @@ public class ContentTests
         var person = new Person();
         person.Tap("[Skip Authentication]");
         Assert.Contains("row 2 of 3 columns", person.Screen);
+        // No menu icon is bundled with the app, so each one comes from the server.
+        Assert.Contains("image http://www.milavan.example/App/Images/MainMenu/menu-about.png", person.Screen);
         Assert.Contains("row 2 of 4 columns", person.Do("rotate"));
-        Assert.Contains("App Version: 1.0", person.Tap("menuabout.png"));
+        Assert.Contains("App Version: 1.0", person.Tap("menu-about.png"));
         Assert.Contains("Support: support@milavan.example", person.Screen);
         Assert.Contains("milaVan Main Menu", person.Tap("[Close]"));
         var menu = Platform.Top(Stack);
-        Assert.Contains("milaVan Main Menu", person.Tap("menusync.png"));
+        Assert.Contains("milaVan Main Menu", person.Tap("menu-sync.png"));
         Assert.NotSame(menu, Platform.Top(Stack));
         Assert.Equal(2, Stack.Navigation.NavigationStack.Count);
     }
@@ -75,14 +77,14 @@ public class ContentTests
     {
         var person = new Person();
         person.Tap("[Skip Authentication]");
-        person.Tap("menufirstaid.png");
+        person.Tap("menu-firstaid.png");
         Assert.Contains("> Injuries", person.Screen);
         Assert.DoesNotContain("> Burns", person.Screen);
         Assert.Contains("> Cuts and Scrapes", person.Tap("> Injuries"));
         Assert.Contains("== Treating Burns ==", person.Tap("> Burns"));
         Assert.Contains("Cool the burn under running water", person.Screen);
         person.Do("back");
-        person.Tap("menuvancare.png");
+        person.Tap("menu-vancare.png");
         Assert.Contains("image Empty-Content-BG.png", person.Tap("> Tyres"));
     }
 
@@ -92,13 +94,13 @@ public class ContentTests
         var person = new Person();
         var email = Person.NewEmail();
         person.SignUp(email);
-        person.Tap("menufirstaid.png");
+        person.Tap("menu-firstaid.png");
         person.Tap("> Emergency Contacts");
         var token = MilaVan.MilaVan.MiDb.GetItems().Single().mobileServiceAuthenticationToken;
         Assert.Contains($"web page http://www.milavan.example/contacts?userId={email.Replace("@", "%40")}&token={token}", person.Tap("link My saved contacts"));
         person.Do("back");
 
-        person.Tap("menufirstaid.png");
+        person.Tap("menu-firstaid.png");
         person.Tap("> Injuries");
         person.Tap("> Burns");
         Assert.Contains("Clean the wound", person.Tap("link Cuts and Scrapes"));

@@ -11,7 +11,7 @@ public class SubscriptionTests
     {
         var person = new Person();
         person.SignUp(Person.NewEmail());
-        person.Tap("menupremium.png");
+        person.Tap("menu-premium.png");
         person.Tap("> Mountain Passes");
         return person;
     }
@@ -23,7 +23,7 @@ public class SubscriptionTests
         Assert.Contains("ALERT Premium Content", person.Screen);
         Assert.DoesNotContain("Subscription Plans", person.Do("cancel"));
         person.Do("back");
-        person.Tap("menufirstaid.png");
+        person.Tap("menu-firstaid.png");
         person.Tap("> Injuries");
         person.Tap("> Burns");
         person.Tap("link Mountain Passes");
@@ -58,10 +58,10 @@ public class SubscriptionTests
 
             // A new content page reads the premium status: no gate, and @IAP links load the item.
             person.Do("back");
-            person.Tap("menupremium.png");
+            person.Tap("menu-premium.png");
             Assert.Contains("Low gears downhill", person.Tap("> Mountain Passes"));
             person.Do("back");
-            person.Tap("menufirstaid.png");
+            person.Tap("menu-firstaid.png");
             person.Tap("> Injuries");
             person.Tap("> Burns");
             Assert.Contains("Low gears downhill", person.Tap("link Mountain Passes"));

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -12,6 +13,7 @@ namespace Android.Content
     public class Context
     {
         public AssetManager Assets { get; } = new AssetManager();
+        public Resources Resources { get; } = new Resources();
         public PackageManager PackageManager { get; } = new PackageManager();
         public string PackageName => PackageManager.Manifest.Root.Attribute("package").Value;
     }
@@ -35,9 +37,19 @@ namespace Android.Content.Res
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
     }
 
+    /// <summary>The app's packaged resources: the Resources folder beside the built app.</summary>
     public class Resources
     {
         public Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics();
+
+        /// <summary>The id of resource Resources/TYPE/NAME.* of the app, or 0 when it has none.</summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            var folder = Path.Combine(AppContext.BaseDirectory, "Resources", defType);
+            var names = Directory.Exists(folder) ? Directory.GetFiles(folder).Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToList() : new List<string>();
+            var index = names.IndexOf(name);
+            return index < 0 ? 0 : 0x7f030000 + index;
+        }
     }
 }
 
@@ -106,7 +118,6 @@ namespace Android.App
     public class Activity : Context
     {
         public Application Application => (Application)global::Android.App.Application.Context;
-        public Resources Resources { get; } = new Resources();
         public bool IsFinishing { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
