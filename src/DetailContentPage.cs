@@ -69,8 +69,8 @@ namespace MilaVan
             #region WebView Navigating
             wvContent.Navigating += async (sender, e) =>
             {
-                // The loading flag is set for every navigation, including cancelled ones. Only the
-                // Navigated event clears it.
+                // The loading flag is set for every navigation. The Navigated event clears it, and a
+                // cancelled navigation, which raises none, clears it where it is cancelled.
                 wvPart.IsLoading = true;
 
                 if (e.Url.Contains("@IAP/"))
@@ -90,6 +90,7 @@ namespace MilaVan
                             // The navigation is cancelled only for free users. Premium users let
                             // it go on while the item's HTML is also loaded in its place.
                             e.Cancel = true;
+                            wvPart.IsLoading = false;
 
                             if (await DisplayAlert("Premium Content", msgPremium, "OK", "Cancel") == true)
                             {

@@ -293,6 +293,7 @@ namespace MilaVan
                         HockeyApp.MetricsManager.TrackEvent(s);
                         HideActivityIndicator();
                         Console.WriteLine(s + ":::" + er.Message);
+                        await DisplayAlert("Authentication Unsuccessful", "Something went wrong. Please try again.", "OK");
                     }
                 }
             };
@@ -375,8 +376,8 @@ namespace MilaVan
 
         public async void OnFacebookLoginTap(object sender, EventArgs e)
         {
-            // With a current client user already set, no login is attempted. The splash page is
-            // only inserted beneath this page and nothing is popped.
+            // With a current client user already set, no login is attempted. The splash page goes
+            // in beneath this page and this page is popped, as after a login.
             if (MilaVan.Client.CurrentUser == null)
                 try
                 {
@@ -422,7 +423,10 @@ namespace MilaVan
                     Console.WriteLine(ex.Message + ex.StackTrace);
                 }
             else
+            {
                 Navigation.InsertPageBefore(new SplashScreen(), this);
+                await Navigation.PopAsync();
+            }
         }
 
         public async void OnTwitterLoginTap(object sender, EventArgs e)
@@ -472,7 +476,10 @@ namespace MilaVan
                     Console.WriteLine(ex.Message + ex.StackTrace);
                 }
             else
+            {
                 Navigation.InsertPageBefore(new SplashScreen(), this);
+                await Navigation.PopAsync();
+            }
         }
 
         public async void OnGoogleLoginTap(object sender, EventArgs e)
@@ -492,7 +499,10 @@ namespace MilaVan
                     Console.WriteLine(ex.Message + ex.StackTrace);
                 }
             else
+            {
                 Navigation.InsertPageBefore(new SplashScreen(), this);
+                await Navigation.PopAsync();
+            }
         }
 
         /// <summary>

@@ -262,6 +262,7 @@ namespace MilaVan
 						// turning off the activity spinner
 						HideActivityIndictor();
 						System.Console.WriteLine(exMessage + ":::" + exRegister.Message);
+						await DisplayAlert("Registration Unsuccessful", "Something went wrong. Please try again.", "OK");
 					}
 
 				}
