@@ -16,7 +16,7 @@ namespace MilaVan
 			InitializeComponent();
 			this.BindingContext = viewModel = new IAPViewModel();
 			viewModel.Navigation = Navigation;
-			viewModel.DisplayAlter = (title, message) => DisplayAlert(title, message, "OK");
+			viewModel.DisplayAlert = (title, message) => DisplayAlert(title, message, "OK");
 
 			btnTermsOfUse.Clicked += (sender, e) =>
 			{

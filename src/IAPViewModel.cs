@@ -42,7 +42,7 @@ namespace MilaVan
 			{
 				PurchaseButtonEnable = false;
 				await milaVanService.DefaultService.ChangeUserSubscription(true, null, null);
-				DisplayAlter?.Invoke("Thank you for your payment", "You already purchased!");
+				DisplayAlert?.Invoke("Thank you for your payment", "You already purchased!");
 				await Task.Delay(1000);
 				await Navigation?.PopAsync();
 			}
@@ -95,11 +95,11 @@ namespace MilaVan
 					{
 						bool success = await _appPurchaseManager.PurchaseProduct(monthSubProductID);
 						PurchaseButtonEnable = !success;
-						await ShowAlterAfterPurchase();
+						await ShowAlertAfterPurchase();
 					}
 					catch (Exception ex)
 					{
-						DisplayAlter?.Invoke("Purchase Attempt Unsuccessful (Monthly)", ex.Message);
+						DisplayAlert?.Invoke("Purchase Attempt Unsuccessful (Monthly)", ex.Message);
 						PurchaseButtonEnable = true;
 					}
 				}, _ => _purchaseButtonEnable);
@@ -137,11 +137,11 @@ namespace MilaVan
 						bool success = await _appPurchaseManager.PurchaseProduct(annuallySubProductID);
 						PurchaseButtonEnable = !success;
 
-						await ShowAlterAfterPurchase();
+						await ShowAlertAfterPurchase();
 					}
 					catch (Exception ex)
 					{
-						DisplayAlter?.Invoke("Purchase Attempt Unsuccessful (Annual)", ex.Message);
+						DisplayAlert?.Invoke("Purchase Attempt Unsuccessful (Annual)", ex.Message);
 						PurchaseButtonEnable = true;
 					}
 				}, _ => _purchaseButtonEnable);
@@ -149,22 +149,22 @@ namespace MilaVan
 		}
 
 
-		async Task ShowAlterAfterPurchase()
+		async Task ShowAlertAfterPurchase()
 		{
 			if (!PurchaseButtonEnable)
 			{
-				DisplayAlter?.Invoke("Success!", "Thank you for your payment.");
+				DisplayAlert?.Invoke("Success!", "Thank you for your payment.");
 				await milaVanService.DefaultService.ChangeUserSubscription(true, null, _appPurchaseManager.GetReceipt());
 				await Task.Delay(1000);
 				await Navigation?.PopAsync();
 			}
 			else
 			{
-				DisplayAlter?.Invoke("Purchase Attempt Unsuccessful!", "Please try again.");
+				DisplayAlert?.Invoke("Purchase Attempt Unsuccessful!", "Please try again.");
 			}
 		}
 
-		public Action<string, string> DisplayAlter
+		public Action<string, string> DisplayAlert
 		{
 			get;
 			set;
