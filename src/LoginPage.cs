@@ -109,7 +109,7 @@ namespace MilaVan
             miLogo.WidthRequest = sizeLogo;
 
 
-            StackLayout stack1 = new StackLayout
+            StackLayout stackLogo = new StackLayout
             {
                 Padding = new Thickness(0, 0, 0, 0),
                 Children =
@@ -187,7 +187,7 @@ namespace MilaVan
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            StackLayout stack2 = new StackLayout
+            StackLayout stackLogin = new StackLayout
             {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.Center,
@@ -197,7 +197,7 @@ namespace MilaVan
 
             frameLogin = new Frame
             {
-                Content = stack2,
+                Content = stackLogin,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.Center,
                 IsClippedToBounds = true
@@ -221,19 +221,19 @@ namespace MilaVan
                 Spacing = 10,
                 Children =
                 {
-                    stack1,
+                    stackLogo,
                     stackFrameActivity,
                     help,
                     label
                 }
             };
 
-            // Children of stack2 show in the order added: heading, email, password, then Sign In,
-            // Sign Up, Skip Authentication and Forgot Password at the end of the method.
-            stack2.Children.Add(new Label { Text = "Login To Your Account" });
+            // Children of stackLogin show in the order added: heading, email, password, then
+            // Sign In, Sign Up, Skip Authentication and Forgot Password at the end of the method.
+            stackLogin.Children.Add(new Label { Text = "Login To Your Account" });
             // email entry                          
-            stack2.Children.Add(username);
-            stack2.Children.Add(password);
+            stackLogin.Children.Add(username);
+            stackLogin.Children.Add(password);
             
             Button signIn = new Button
             {
@@ -269,15 +269,15 @@ namespace MilaVan
                             // Each outcome is tracked as one flat event string carrying the user,
                             // app version, screen size and UTC time. Any parsing on the analytics
                             // side depends on these " :: " separators.
-                            string s = "User Login Success" + string.Format(" :: User={0} ",username.Text) + string.Format(" :: App Ver={0}",MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}",MilaVan.ScreenWidth,MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ",DateTime.UtcNow.ToString());
-                            HockeyApp.MetricsManager.TrackEvent(s);
+                            string trackedEvent = "User Login Success" + string.Format(" :: User={0} ",username.Text) + string.Format(" :: App Ver={0}",MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}",MilaVan.ScreenWidth,MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ",DateTime.UtcNow.ToString());
+                            HockeyApp.MetricsManager.TrackEvent(trackedEvent);
 
                             HideActivityIndicator();
                         }
                         else
                         {
-                            string s = "User Login Failed" + string.Format(" :: User={0} ",username.Text) + string.Format(" :: App Ver={0}",MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}",MilaVan.ScreenWidth,MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ",DateTime.UtcNow.ToString());
-                            HockeyApp.MetricsManager.TrackEvent(s);
+                            string trackedEvent = "User Login Failed" + string.Format(" :: User={0} ",username.Text) + string.Format(" :: App Ver={0}",MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}",MilaVan.ScreenWidth,MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ",DateTime.UtcNow.ToString());
+                            HockeyApp.MetricsManager.TrackEvent(trackedEvent);
                             HideActivityIndicator();
                             // The spinner is hidden before the alert so the form is visible behind
                             // the message.
@@ -288,19 +288,19 @@ namespace MilaVan
                     {
                         // The exception message goes into the event so failed logins that threw
                         // can be told apart from rejected credentials.
-                        string s = "Exception: User Login" + string.Format(" :: User={0} ", username.Text) + string.Format(" :: Error={0} ", er.Message) + string.Format(" :: App Ver={0}", MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}", MilaVan.ScreenWidth, MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ", DateTime.UtcNow.ToString());
+                        string trackedEvent = "Exception: User Login" + string.Format(" :: User={0} ", username.Text) + string.Format(" :: Error={0} ", er.Message) + string.Format(" :: App Ver={0}", MilaVan.versionNumber) + string.Format(" :: ScreenWidth={0}; ScreenHeight={1}", MilaVan.ScreenWidth, MilaVan.ScreenHeight) + string.Format(" :: DateTimeUTC={0} ", DateTime.UtcNow.ToString());
 
-                        HockeyApp.MetricsManager.TrackEvent(s);
+                        HockeyApp.MetricsManager.TrackEvent(trackedEvent);
                         HideActivityIndicator();
-                        Console.WriteLine(s + ":::" + er.Message);
+                        Console.WriteLine(trackedEvent + ":::" + er.Message);
                         await DisplayAlert("Authentication Unsuccessful", "Something went wrong. Please try again.", "OK");
                     }
                 }
             };
             if (Device.Idiom == TargetIdiom.Phone)
             {
-                if (stack1.IsVisible == false)
-                    stack1.IsVisible = true;
+                if (stackLogo.IsVisible == false)
+                    stackLogo.IsVisible = true;
             }
 
             Button signUp = new Button
@@ -329,11 +329,11 @@ namespace MilaVan
                 Navigation.PopAsync();
             };
             
-            stack2.Children.Add(signIn);
-            stack2.Children.Add(signUp);
+            stackLogin.Children.Add(signIn);
+            stackLogin.Children.Add(signUp);
 
-            stack2.Children.Add(skipAuthenticate);
-            stack2.Children.Add(forget);
+            stackLogin.Children.Add(skipAuthenticate);
+            stackLogin.Children.Add(forget);
 
             return new ScrollView { Content = stack };
         }

@@ -99,16 +99,16 @@ namespace MilaVan
 
 
 			// Panel for login
-			double logoContainerSize = 0;
+			double widthOfRegisterText = 0;
 			// The login panel is wider in landscape and on tablets; 100 is added to this value for
 			// the final panel width, so a portrait phone gets 300.
 			if (deviceHeight > deviceWidth)
 			{
-				logoContainerSize = Device.Idiom == TargetIdiom.Phone ? 200 : 300;
+				widthOfRegisterText = Device.Idiom == TargetIdiom.Phone ? 200 : 300;
 			}
 			else
 			{
-				logoContainerSize = Device.Idiom == TargetIdiom.Phone ? 350 : 600;
+				widthOfRegisterText = Device.Idiom == TargetIdiom.Phone ? 350 : 600;
 			}
 
 			StackLayout panelRegister = new StackLayout
@@ -117,7 +117,7 @@ namespace MilaVan
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				BackgroundColor = Color.White,
 				Spacing = Device.Idiom == TargetIdiom.Phone ? 10 : 20,
-				WidthRequest = logoContainerSize + 100
+				WidthRequest = widthOfRegisterText + 100
 			};
 
 			frame = new Frame
@@ -180,26 +180,23 @@ namespace MilaVan
 			{
 				// VerifyFields shows its own alert on failure, so nothing more is done here when
 				// it returns false.
-				var validateRegister = VerifyFields();
-				if (validateRegister)
+				if (VerifyFields())
 				{
 					try
 					{
 						// turning on the activity spinner
-						ShowActivityIndictor();
+						ShowActivityIndicator();
 
 						// Register new user
 						var registerResult = await milaVanService.DefaultService.RegisterUser(emailRegister.Text, password1Register.Text, firstnameRegister.Text, lastnameRegister.Text);
 
 						// turning off the activity spinner
-						HideActivityIndictor();
+						HideActivityIndicator();
 
 						// If successful, proceed. If not, notify user
 						if (registerResult)
 						{
 							// registration successful
-
-							string htmlResult = "";
 
 							// attempt to login
 							var loginResult = await milaVanService.DefaultService.CheckLogin(emailRegister.Text, password1Register.Text);
@@ -208,10 +205,10 @@ namespace MilaVan
 							if (loginResult)
 							{
 								// Collecting analytics
-								htmlResult = "User Registration Success" + " :: User=" + emailRegister.Text + "  :: App Ver=" + MilaVan.versionNumber + " :: ScreenWidth=" + MilaVan.ScreenWidth + "; ScreenHeight=" + MilaVan.ScreenHeight + " :: DateTimeUTC=" + System.DateTime.UtcNow.ToString() + " ";
+								string trackedEvent = "User Registration Success" + " :: User=" + emailRegister.Text + "  :: App Ver=" + MilaVan.versionNumber + " :: ScreenWidth=" + MilaVan.ScreenWidth + "; ScreenHeight=" + MilaVan.ScreenHeight + " :: DateTimeUTC=" + System.DateTime.UtcNow.ToString() + " ";
 								// The tracked event text includes the user's email and the screen
 								// size alongside the app version.
-								HockeyApp.MetricsManager.TrackEvent(htmlResult);
+								HockeyApp.MetricsManager.TrackEvent(trackedEvent);
 
 								// Redirecting to Welcome Page
 
@@ -241,10 +238,10 @@ namespace MilaVan
 						{
 
 							// Collecting analytics
-							string htmlResult = "User Registration Failed" + " :: User=" + emailRegister.Text + "  :: App Ver=" + MilaVan.versionNumber + " :: ScreenWidth=" + MilaVan.ScreenWidth + "; ScreenHeight=" + MilaVan.ScreenHeight + " :: DateTimeUTC=" + System.DateTime.UtcNow.ToString() + " ";
+							string trackedEvent = "User Registration Failed" + " :: User=" + emailRegister.Text + "  :: App Ver=" + MilaVan.versionNumber + " :: ScreenWidth=" + MilaVan.ScreenWidth + "; ScreenHeight=" + MilaVan.ScreenHeight + " :: DateTimeUTC=" + System.DateTime.UtcNow.ToString() + " ";
 							// Registration failure is tracked before the alert is shown, so the
 							// event is recorded even if the alert is never dismissed.
-							HockeyApp.MetricsManager.TrackEvent(htmlResult);
+							HockeyApp.MetricsManager.TrackEvent(trackedEvent);
 
 							// Show user invalid password message
 							await DisplayAlert("Registration Unsuccessful", "Please try again.  Use \"Forgot Password\" feature if you've already registered.", "OK");
@@ -260,7 +257,7 @@ namespace MilaVan
 						HockeyApp.MetricsManager.TrackEvent(exMessage);
 
 						// turning off the activity spinner
-						HideActivityIndictor();
+						HideActivityIndicator();
 						System.Console.WriteLine(exMessage + ":::" + exRegister.Message);
 						await DisplayAlert("Registration Unsuccessful", "Something went wrong. Please try again.", "OK");
 					}
@@ -315,13 +312,13 @@ namespace MilaVan
 		/// The form and spinner take turns being visible, so the register button can't be tapped
 		/// while a request is running.
 		/// </summary>
-		void ShowActivityIndictor()
+		void ShowActivityIndicator()
 		{
 			frame.IsVisible = false;
 			activityIndicator.IsVisible = true;
 		}
 
-		void HideActivityIndictor()
+		void HideActivityIndicator()
 		{
 			frame.IsVisible = true;
 			activityIndicator.IsVisible = false;
@@ -352,8 +349,7 @@ namespace MilaVan
 						return false;
 					}
 					// check if email valid format
-					bool testEmail = milaVanService.DefaultService.CheckEmail(emailRegister.Text);
-					if (!testEmail)
+					if (!milaVanService.DefaultService.CheckEmail(emailRegister.Text))
 					{
 						DisplayAlert("Validation Error", "Please enter a valid email address.", "OK");
 						return false;
