@@ -27,11 +27,10 @@ namespace MilaVan
         {
             wvContent = wvPart.wvContent;           
 
-            var backArrow = new Image() { Source = "icoLeftArrowWhite.png" };
             var toolBack = new ToolbarItem
             {
                 Text = "Back",
-                Icon = (FileImageSource)backArrow.Source,
+                Icon = "icoLeftArrowWhite.png",
             };
             toolBack.Clicked += (sender, e) =>
             {
@@ -39,17 +38,16 @@ namespace MilaVan
                 {
                     wvContent.GoBack();
                 }
-                else if (iLastCategoryLoaded>0)
+                else if (lastContentIDLoaded>0)
                 {                   
-                    SetHtmlContent(iLastCategoryLoaded);
+                    SetHtmlContent(lastContentIDLoaded);
                 }
             };
 
-            var forwardArrow = new Image() { Source = "icoRightArrowWhite.png" };
             var toolForward = new ToolbarItem
             {
                 Text = "Forward",
-                Icon = (FileImageSource)forwardArrow.Source,
+                Icon = "icoRightArrowWhite.png",
             };
             toolForward.Clicked += (sender, e) =>
             {
@@ -78,12 +76,12 @@ namespace MilaVan
                     // The index points at the marker itself, so after splitting on '/' element 0
                     // is "@IAP" and element 1 is the ID. For ".../@IAP/42/x" the ID is "42"; a
                     // non-numeric ID makes int.Parse throw inside the handler.
-                    var urlValue = e.Url.IndexOf("@IAP/");
-                    var str = e.Url.Substring(urlValue).Split('/')[1];
+                    var markerIndex = e.Url.IndexOf("@IAP/");
+                    var idSegment = e.Url.Substring(markerIndex).Split('/')[1];
 
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(idSegment))
                     {
-                        var contentID = int.Parse(str);
+                        var contentID = int.Parse(idSegment);
 
                         if (_isFreeUser)
                         {
@@ -103,23 +101,23 @@ namespace MilaVan
                         {
                             // This is remembered so that Back can reload this item once the web
                             // view has no history left.
-                            iLastCategoryLoaded = contentID;
+                            lastContentIDLoaded = contentID;
                             SetHtmlContent(contentID);
                         }
                     }
                 }
                 else if (e.Url.Contains("@LINK/"))
                 {
-                    var urlValue = e.Url.IndexOf("@LINK/");
+                    var markerIndex = e.Url.IndexOf("@LINK/");
                     // This uses the same rule as @IAP/: the segment right after the marker is the
                     // content ID, for example ".../@LINK/7" loads item 7.
-                    var str = e.Url.Substring(urlValue).Split('/')[1];
+                    var idSegment = e.Url.Substring(markerIndex).Split('/')[1];
 
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(idSegment))
                     {
-                        var contentID = int.Parse(str);
+                        var contentID = int.Parse(idSegment);
 
-                        iLastCategoryLoaded = contentID;
+                        lastContentIDLoaded = contentID;
                         SetHtmlContent(contentID);
                     }
                 }
@@ -139,7 +137,7 @@ namespace MilaVan
             #endregion
         }
 
-        int iLastCategoryLoaded=0;
+        int lastContentIDLoaded=0;
 
         /// <summary>
         /// Loads the HTML of a content item into the web view
