@@ -28,10 +28,9 @@ namespace MilaVan
                     // The last row may be partial; cells past the end of the list stay empty.
                     if (index < mainMenu.Count)
                     {
-                        string url = string.Empty;
                         // Strips the server folder prefix and hyphens to turn the server path into
                         // a bundled file name.
-                        url = mainMenu[index].MenuIconURL.Replace("/App/Images/MainMenu/", string.Empty);
+                        string url = mainMenu[index].MenuIconURL.Replace("/App/Images/MainMenu/", string.Empty);
                         url = url.Replace("-", string.Empty);
                         if (DependencyService.Get<IBundledImages>().Contains(url))
                         {
@@ -131,22 +130,14 @@ namespace MilaVan
         {
             foreach (Category category in categoryList)
             {
-                Image img1 = new Image
-                {
-                    Source = ImageSource.FromFile("icoStarHollow.png")
-                };
+                category.rightImage = ImageSource.FromFile("icoStarHollow.png");
                 List<Category> childCategoryList = milaVanService.DefaultService.Categories.FindAll(s => s.Parent_Category_ID == category.MI_Category_ID);
                 // Categories with children show an arrow; leaves keep the hollow star.
                 if (childCategoryList.Count > 0)
                 {
-                    img1.Source = ImageSource.FromFile("icoRightArrowGray.png");
+                    category.rightImage = ImageSource.FromFile("icoRightArrowGray.png");
                 }
-                category.rightImage = img1.Source;
-                Image img2 = new Image
-                {
-                    Source = string.Format("{0}{1}", MilaVan.webURL_miSS, category.Category_Icon_URL.Replace("~", string.Empty))
-                };
-                category.image = img2.Source;
+                category.image = string.Format("{0}{1}", MilaVan.webURL_miSS, category.Category_Icon_URL.Replace("~", string.Empty));
             }
         }
 

@@ -41,16 +41,14 @@ namespace MilaVan
                 // The same name is used for the asset and the device copy; both must match the
                 // bundled file.
                 var fileName = "milaVan.db";
-                string documentsPath = string.Empty;
-                var documentsPath1 = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                documentsPath = Path.Combine(documentsPath1, fileName);
+                var documentsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), fileName);
                     // The asset is copied only when no device copy exists, so a later bundled
                     // database never replaces stored user data.
                     if (!File.Exists(documentsPath))
                     {
                         // Load DB file stream from resources
 
-                        using (BinaryReader br = new BinaryReader(Forms.Context.Assets.Open("milaVan.db")))
+                        using (BinaryReader br = new BinaryReader(Forms.Context.Assets.Open(fileName)))
                         {
                             // Write stream into application data directory on device
                             using (BinaryWriter bw = new BinaryWriter(new FileStream(documentsPath, FileMode.Create)))
@@ -76,7 +74,7 @@ namespace MilaVan
                 return (from i in MiSDB.Table<UserDetails>() select i).ToList();
             }
         }
-        public List<UserDetails> getBusinessForRowid(string userId)
+        public List<UserDetails> getUserDetailsForUserId(string userId)
         {
             lock (locker)
             {

@@ -46,7 +46,7 @@ namespace MilaVan
 			// when this bar was built, so the column count follows the layout that made the bar.
 			search.TextChanged += (object sender, TextChangedEventArgs e) => {
                 Settings.SearchText = e.NewTextValue;
-				List<MainMenu> filteredMenu = new List<MainMenu>();
+				List<MainMenu> filteredMenu;
 				if(string.IsNullOrWhiteSpace(e.NewTextValue))
 				{
 					// Empty or whitespace text shows every item unfiltered.
@@ -76,9 +76,9 @@ namespace MilaVan
 
                 // Landscape uses 4 columns and portrait 3, matching OnSizeAllocated.
                 if (width > height)
-                    grid = new CustomGrid(4, filteredMenu.ToList());
+                    grid = new CustomGrid(4, filteredMenu);
                 else
-                    grid = new CustomGrid(3, filteredMenu.ToList());
+                    grid = new CustomGrid(3, filteredMenu);
                 scroll.Content = grid;
                 layout.Children.Add (scroll);
 

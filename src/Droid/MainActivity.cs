@@ -33,7 +33,7 @@ namespace MilaVan.Droid
             // Integer halving drops an odd pixel, e.g. 1080x1921 becomes 540x960.
             MilaVan.ScreenWidth /= 2;
             MilaVan.ScreenHeight /= 2;
-            MilaVan.versionNumber = Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionName.ToString();
+            MilaVan.versionNumber = Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionName;
 
             // These must be set before base.OnCreate, which inflates the toolbar and tab layouts.
             FormsAppCompatActivity.ToolbarResource = Resource.Layout.Toolbar;
