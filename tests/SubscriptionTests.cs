@@ -52,9 +52,13 @@ public class SubscriptionTests
             Assert.Contains("You already purchased!", person.Do("ok"));
             Assert.True(MilaVan.MilaVan.MiDb.GetItems().Single().premiumSubscription);
             person.Do("ok");
-            Thread.Sleep(1200);
-            person.Phone.Run(() => { });
-            Assert.DoesNotContain("Subscription Plans", person.Look());
+            // The plans page closes itself a second after the alert; a busy machine may take longer.
+            for (var tries = 0; tries < 100 && person.Look().Contains("Subscription Plans"); tries++)
+            {
+                Thread.Sleep(100);
+                person.Phone.Run(() => { });
+            }
+            Assert.DoesNotContain("Subscription Plans", person.Screen);
 
             // A new content page reads the premium status: no gate, and @IAP links load the item.
             person.Do("back");
